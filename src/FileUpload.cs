@@ -587,4 +587,6 @@ namespace PatternGenControlPanel
     {
         public String Status;
     }
+
+    public delegate void FileUploadStatusHandler(FileUploadStatusArgs fa);
 }
