@@ -141,14 +141,13 @@ namespace PatternGenControlPanel
             }
 
             // Copies bytes 4 to 9 of the response, which begin with the product code at
-            // INDEX_RESPONSE_PRODUCT_INFO. If no reply came within about 5000 polls the buffer is
-            // still zero and true is returned anyway, so callers see an all-zero product info.
-            // productInfo must hold at least 6 bytes.
+            // INDEX_RESPONSE_PRODUCT_INFO. productInfo must hold at least 6 bytes.
             Array.Copy(rxData, 4, productInfo, 0, 6);
 
             AtmelHIDwrapper.CloseDevice();
 
-            return true;
+            // No reply within about 5000 polls: the device does not answer, so it is not connected
+            return (timeOut < 5000);
         }
         
         /// <summary>
@@ -342,7 +341,10 @@ namespace PatternGenControlPanel
         public static bool CheckCRC(Byte[] fArray)
         {
             // Checks the CRC over everything after the 16 byte header against the big-endian value
-            // stored at INDEX_CRC1 and INDEX_CRC2.
+            // stored at INDEX_CRC1 and INDEX_CRC2. A file too short to hold the header fails.
+            if (fArray.Length < FileUpload.INDEX_START_OF_FILE)
+                return false;
+
             Byte[] dataForCrc = new Byte[fArray.Length - FileUpload.INDEX_START_OF_FILE];
             Array.Copy(fArray, FileUpload.INDEX_START_OF_FILE, dataForCrc, 0, dataForCrc.Length);
 
@@ -474,15 +476,18 @@ namespace PatternGenControlPanel
             AtmelHIDwrapper.WriteData(sendData);
 
             // The device answers with two 64 byte packets, 128 bytes in all. Each packet is given
-            // about 21 polls of 200 ms, roughly 4 seconds. On timeout the method returns without
-            // closing the device.
+            // about 21 polls of 200 ms, roughly 4 seconds. On timeout the device is closed and false
+            // is returned.
             for (index = 0; index < TOTAL_SETTINGS_RECEIVE_TRANSFER_PACKETS; index++)
             {
                 timeOut = 0;
                 while (!AtmelHIDwrapper.ReadData(rdData))
                 {
                     if (timeOut++ > 20)
+                    {
+                        AtmelHIDwrapper.CloseDevice();
                         return false;
+                    }
 
                     Thread.Sleep(200);
                 }

@@ -67,6 +67,11 @@ public class FileUploadTests
 
         String sameVersion = WriteFirmware(info[1], deviceMinor, info[0], 1);
         Assert.Equal(FileUpload.ERROR_FILE_INVALID_VERSION, FileUpload.ValidateFile(sameVersion, ref fileArray, info[0], info[1], info[2], info[3]));
+
+        // A file shorter than the header is refused, not a crash
+        String tooShort = Path.GetTempFileName();
+        File.WriteAllBytes(tooShort, new Byte[] { 1, 2, 3 });
+        Assert.Equal(FileUpload.ERROR_CRC_SOURCE_FILE, FileUpload.ValidateFile(tooShort, ref fileArray, info[0], info[1], info[2], info[3]));
     }
 
     [Fact]
