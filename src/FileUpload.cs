@@ -495,10 +495,9 @@ namespace PatternGenControlPanel
             }
             AtmelHIDwrapper.CloseDevice();
 
-            // 0xFF and 0xFE are the start and end markers of the settings frame, the same values
-            // as SETTINGS_DATA_START_CHAR and SETTINGS_DATA_END_CHAR, at positions 0 and 99 (49
+            // The start and end markers of the settings frame stand at positions 0 and 99 (49
             // settings times 2 plus 1).
-            if ((receiveData[0] == ERROR_NO_CONNECTION) && (receiveData[99] == ERROR_INVALID_PRODUCT_CODE))
+            if ((receiveData[0] == SETTINGS_DATA_START_CHAR) && (receiveData[99] == SETTINGS_DATA_END_CHAR))
             {
                 for (index = 0; index < SETTINGS_FILE_SIZE; index++)
                 {
@@ -541,8 +540,8 @@ namespace PatternGenControlPanel
             // nibbles keeps every data byte at 0x0F or below so it can never be mistaken for a
             // marker.
             Byte[] dataConverted = new Byte[SETTINGS_TRANSFER_LENGTH];
-            dataConverted[0] = ERROR_NO_CONNECTION;               // first word
-            dataConverted[99] = ERROR_INVALID_PRODUCT_CODE;       // last word
+            dataConverted[0] = SETTINGS_DATA_START_CHAR;          // first word
+            dataConverted[99] = SETTINGS_DATA_END_CHAR;           // last word
             for (index = 0; index < SETTINGS_FILE_SIZE; index++)
             {
                 dataConverted[(index * 2) + 1] = (Byte)((DeviceSettings[index] & 0xf0) >> 4);
