@@ -142,7 +142,7 @@ namespace PatternGenControlPanel
 
             // Copies bytes 4 to 9 of the response, which begin with the product code at
             // INDEX_RESPONSE_PRODUCT_INFO. productInfo must hold at least 6 bytes.
-            Array.Copy(rxData, 4, productInfo, 0, 6);
+            Array.Copy(rxData, INDEX_RESPONSE_PRODUCT_INFO, productInfo, 0, 6);
 
             AtmelHIDwrapper.CloseDevice();
 
@@ -165,7 +165,7 @@ namespace PatternGenControlPanel
             // the header.
             int success = SendHeaderPacket(ref headerData, ref fileData);
 
-            if (success == 0)
+            if (success == WAS_SUCCESSFUL)
             {
                  success = SendFileData(ref fileData);
                 return success;
@@ -226,7 +226,7 @@ namespace PatternGenControlPanel
                     // _FileProductCode is static, so concurrent uploads would overwrite each
                     // other's value.
                     if (_FileProductCode == rxData[INDEX_RESPONSE_PRODUCT_CODE])
-                        return 0;
+                        return WAS_SUCCESSFUL;
                     else
                         return ERROR_INVALID_PRODUCT_CODE;
                 }
@@ -273,7 +273,7 @@ namespace PatternGenControlPanel
                 // from the device.
                 for (dataPacket = 0; dataPacket < 9; dataPacket++)
                 {
-                    Array.Copy(phyPagedata, (dataPacket  * 64), sendData, 0, 64);
+                    Array.Copy(phyPagedata, (dataPacket * BYTES_PER_TRANSFER_PACKET), sendData, 0, BYTES_PER_TRANSFER_PACKET);
                     AtmelHIDwrapper.WriteData(sendData);
                 }
 
@@ -294,7 +294,7 @@ namespace PatternGenControlPanel
             success++;
 
             // Always reports success; the per-page writes are not checked.
-            return 0;
+            return WAS_SUCCESSFUL;
         }
 
         static Thread rdThread = null;
@@ -471,7 +471,7 @@ namespace PatternGenControlPanel
             sendData[6] = QUERY_SETTINGS_DATA;          // requesting settings
 
             // Clear rest of array
-            for (index = 7; index < 64; index++) sendData[index] = 0;
+            for (index = 7; index < BYTES_PER_TRANSFER_PACKET; index++) sendData[index] = 0;
 
             AtmelHIDwrapper.WriteData(sendData);
 

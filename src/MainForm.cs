@@ -143,7 +143,7 @@ namespace PatternGenControlPanel
             if (result == FileUpload.WAS_SUCCESSFUL)
                 result = FileUpload.UploadFile(ref fileArray);
 
-            if (result == 0)
+            if (result == FileUpload.WAS_SUCCESSFUL)
                 ShowStatus("Firmware updated");
             else
                 ShowStatus(ErrorMessage(result));
