@@ -239,9 +239,6 @@ namespace PatternGenControlPanel
 
         static int SendFileData(ref Byte[] fData)
         {
-            int success = 0;
-            Byte[] readBuffer = new byte[65];
-
             UInt16 pageNumber = 0;
             Byte dataPacket = 0;
 
@@ -290,8 +287,6 @@ namespace PatternGenControlPanel
             // by UploadFile.
             Thread.Sleep(1000);
             Application.DoEvents();
-
-            success++;
 
             // Always reports success; the per-page writes are not checked.
             return WAS_SUCCESSFUL;
@@ -381,9 +376,7 @@ namespace PatternGenControlPanel
 
         public static bool CheckProductCode(Byte[] fArray, Byte deviceProductCode)
         {
-            Byte tempU = fArray[FileUpload.INDEX_PRODUCT_CODE];
-
-            if (tempU == deviceProductCode)
+            if (fArray[FileUpload.INDEX_PRODUCT_CODE] == deviceProductCode)
                 return true;
             else
                 return false;
@@ -451,7 +444,6 @@ namespace PatternGenControlPanel
         public static bool GetSettings(ref Byte[] DeviceSettings)
         {
             int index = 0;
-            int byteNumber = 0;
             int timeOut = 0;
             Byte[] sendData = new Byte[BYTES_PER_TRANSFER_PACKET];
             Byte[] receiveData = new Byte[TOTAL_SETTINGS_TRANSFER_LENGTH];
@@ -517,7 +509,6 @@ namespace PatternGenControlPanel
         public static int SendSettings(Byte[] DeviceSettings)
         {
             int index = 0;
-            int byteNumber = 0;
             
             if (!AtmelHIDwrapper.FindHIDdevice())
                 return 0;
