@@ -311,7 +311,7 @@ namespace PatternGenControlPanel
             }
         }
 
-        static void DetroyReceiveThread()
+        static void DestroyReceiveThread()
         {
             if (rdThread != null)
                 rdThread.Abort();
@@ -321,7 +321,7 @@ namespace PatternGenControlPanel
 
         /// <summary>
         /// Reads and discards incoming reports forever; it ends only through Abort in
-        /// DetroyReceiveThread or when the process exits, since it is a background thread.
+        /// DestroyReceiveThread or when the process exits, since it is a background thread.
         /// </summary>
         static void ReadThread()
         {
@@ -389,12 +389,12 @@ namespace PatternGenControlPanel
         /// </summary>
         public static bool CheckMajorMinor(Byte[] fArray, Byte deviceMajor, Byte deviceMinor1, Byte deviceMinor2)
         {
-            Byte tempMajor = fArray[FileUpload.INDEX_VERSION_MAJOR];
-            Byte tempMinor = fArray[FileUpload.INDEX_VERSION_MINOR];
+            Byte fileMajor = fArray[FileUpload.INDEX_VERSION_MAJOR];
+            Byte fileMinor = fArray[FileUpload.INDEX_VERSION_MINOR];
 
-            Byte tempU = (Byte)((deviceMinor1 << 4) | deviceMinor2);
+            Byte deviceMinor = (Byte)((deviceMinor1 << 4) | deviceMinor2);
 
-            if ((tempMajor > deviceMajor) || ((tempMajor == deviceMajor) && (tempMinor > tempU)))
+            if ((fileMajor > deviceMajor) || ((fileMajor == deviceMajor) && (fileMinor > deviceMinor)))
                 return true;
             else
                 return false;
